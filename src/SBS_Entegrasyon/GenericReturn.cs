@@ -1,0 +1,7 @@
+namespace SBS_Entegrasyon.Providers
+{
+    public class GenericReturn
+    {
+        public bool Sucess { get; set; }
+    }
+}
