@@ -58,18 +58,38 @@ namespace CalmeFen
             return string.Join(" ", _rows);
         }
 
+        static readonly string Rows = File.ReadAllText(Path.Combine(Root, "sql/schema.sql")) +
+            "INSERT INTO tblIslem VALUES (1, '1234567890', 100.5), (2, '123', 50);\n" +
+            "INSERT INTO OtomatikFatura (IslemNo, Statu) VALUES (1, 0), (2, 0), (3, 0), (4, 1);\n";
+
         [Fact]
         public void PassMarksAcceptedRowsAndLogsEveryPendingOne()
         {
-            string _rows = File.ReadAllText(Path.Combine(Root, "sql/schema.sql")) +
-                "INSERT INTO tblIslem VALUES (1, '1234567890', 100.5), (2, '123', 50);\n" +
-                "INSERT INTO OtomatikFatura (IslemNo, Statu) VALUES (1, 0), (2, 0), (3, 0), (4, 1);\n";
-            WithDatabase(_rows, () => With("stubs/efatura.py", 8085, () =>
+            WithDatabase(Rows, () => With("stubs/efatura.py", 8085, () =>
             {
                 new CalmeFen().Run();
                 Assert.Equal("1:1 2:0 3:0 4:1", Query("select IslemNo, Statu from OtomatikFatura order by Id"));
                 Assert.Equal("1:Başarılı 2:Hatalı 3:Hatalı", Query("select IslemNo, DurumAciklama from tblEntegrasyonLog order by IslemNo"));
             }));
+        }
+
+        class Started : CalmeFen
+        {
+            public void Start() { OnStart(null); }
+        }
+
+        [Fact]
+        public void StartReturnsWhileThePassWaitsForTheInvoiceService()
+        {
+            TcpListener _efatura = TcpListener.Create(8085);
+            _efatura.Start();
+            WithDatabase(Rows, () =>
+            {
+                Stopwatch _watch = Stopwatch.StartNew();
+                new Started().Start();
+                Assert.InRange(_watch.ElapsedMilliseconds, 0, 5000);
+                _efatura.Stop();
+            });
         }
 
         [Fact]
