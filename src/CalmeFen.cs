@@ -1,6 +1,5 @@
 using SBS_Entegrasyon.Providers;
 using System;
-using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.Diagnostics;
@@ -22,8 +21,7 @@ namespace CalmeFen
         /// </summary>
         public void Run()
         {
-            List<string> args = new List<string>();
-            this.OnStart(args.ToArray());
+            this.OnStart(new string[0]);
             _pass.Join();
         }
         /// <summary>
@@ -59,11 +57,10 @@ namespace CalmeFen
                                     {
                                         while (_dr.Read())
                                         {
-                                            GenericReturn _return = new GenericReturn();
                                             int _Id = _dr["Id"].ChangeType<int>();
                                             decimal _IslemNo = _dr["IslemNo"].ChangeType<decimal>();
 
-                                            _return = _GIB.CreateInvoice(_constr, _IslemNo, 0);
+                                            GenericReturn _return = _GIB.CreateInvoice(_constr, _IslemNo, 0);
 
                                             if (_return.Sucess)
                                             {
@@ -104,11 +101,10 @@ namespace CalmeFen
                     catch (Exception ex)
                     {
                         // Any exception skips all remaining rows, and only the message is recorded.
-                        string message = ex.Message;
                         using (System.Diagnostics.EventLog _eventLog = new System.Diagnostics.EventLog("Application"))
                         {
                             _eventLog.Source = "Application";
-                            _eventLog.WriteEntry(message, EventLogEntryType.Error);
+                            _eventLog.WriteEntry(ex.Message, EventLogEntryType.Error);
                         }
                     }
                 }
